@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using EPT_configurator;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
