@@ -115,7 +115,7 @@ namespace EPT_configurator
       this.butGetGuardTime = new System.Windows.Forms.Button();
       this.butGetVersionFW = new System.Windows.Forms.Button();
       this.butSetGuardTime = new System.Windows.Forms.Button();
-      this.textBoxGurardTime = new System.Windows.Forms.TextBox();
+      this.textBoxGuardTime = new System.Windows.Forms.TextBox();
       this.textBoxVersionFW = new System.Windows.Forms.TextBox();
       this.label4 = new System.Windows.Forms.Label();
       this.tabPageSamNrConfig = new System.Windows.Forms.TabPage();
@@ -297,7 +297,7 @@ namespace EPT_configurator
       this.tabPageTools.Controls.Add(this.butGetGuardTime);
       this.tabPageTools.Controls.Add(this.butGetVersionFW);
       this.tabPageTools.Controls.Add(this.butSetGuardTime);
-      this.tabPageTools.Controls.Add(this.textBoxGurardTime);
+      this.tabPageTools.Controls.Add(this.textBoxGuardTime);
       this.tabPageTools.Controls.Add(this.textBoxVersionFW);
       this.tabPageTools.Controls.Add(this.label4);
       this.tabPageTools.Location = new System.Drawing.Point(4, 22);
@@ -376,12 +376,12 @@ namespace EPT_configurator
       this.butSetGuardTime.UseVisualStyleBackColor = true;
       this.butSetGuardTime.Click += new System.EventHandler(this.butSetGuardTime_Click);
       // 
-      // textBoxGurardTime
+      // textBoxGuardTime
       // 
-      this.textBoxGurardTime.Location = new System.Drawing.Point(150, 29);
-      this.textBoxGurardTime.Name = "textBoxGurardTime";
-      this.textBoxGurardTime.Size = new System.Drawing.Size(25, 20);
-      this.textBoxGurardTime.TabIndex = 24;
+      this.textBoxGuardTime.Location = new System.Drawing.Point(150, 29);
+      this.textBoxGuardTime.Name = "textBoxGuardTime";
+      this.textBoxGuardTime.Size = new System.Drawing.Size(25, 20);
+      this.textBoxGuardTime.TabIndex = 24;
       // 
       // textBoxVersionFW
       // 
@@ -820,7 +820,7 @@ namespace EPT_configurator
 
 			// The text is read as hex, for example "1A" gives 26. Empty or non-hex text throws
 			// FormatException, which this handler does not catch.
-			int gt=Convert.ToInt32(this.textBoxGurardTime.Text,16);
+			int gt=Convert.ToInt32(this.textBoxGuardTime.Text,16);
 			
 			int sr=this.SetGuardTime(this.listView1.SelectedItems[0].Text, gt);
 			// Any nonzero result from SetGuardTime counts as failure.
@@ -851,7 +851,7 @@ namespace EPT_configurator
 			}
 			else
 			{
-				this.textBoxGurardTime.Text=string.Format("{0:X2}",gt);
+				this.textBoxGuardTime.Text=string.Format("{0:X2}",gt);
 			}
 		}
 
@@ -968,7 +968,7 @@ namespace EPT_configurator
         private Button butGetGuardTime;
         private Button butGetVersionFW;
         private Button butSetGuardTime;
-        private TextBox textBoxGurardTime;
+        private TextBox textBoxGuardTime;
         private TextBox textBoxVersionFW;
         private Label label4;
         private Label label5;

@@ -178,7 +178,7 @@ namespace EPT_configurator.Tests
 			using (Form1 form = new Form1(""))
 			{
 				Select(form, CardReader);
-				AssertSetThenGet(form, "textBoxGurardTime", "butSetGuardTime", "butGetGuardTime", "X");
+				AssertSetThenGet(form, "textBoxGuardTime", "butSetGuardTime", "butGetGuardTime", "X");
 				AssertSetThenGet(form, "textBoxBuzzer", "btnSetBuzzer", "btnGetBuzzer", "x");
 				Click(form, "butGetVersionFW");
 				Assert.Equal("STAND-IN 1.00", Get<TextBox>(form, "textBoxVersionFW").Text);
@@ -191,7 +191,7 @@ namespace EPT_configurator.Tests
 			using (Form1 form = new Form1(""))
 			{
 				Select(form, CardReader);
-				Get<TextBox>(form, "textBoxGurardTime").Text = "zz";
+				Get<TextBox>(form, "textBoxGuardTime").Text = "zz";
 				Assert.Throws<FormatException>(() => Click(form, "butSetGuardTime"));
 				Get<TextBox>(form, "textBoxBuzzer").Text = "1g";
 				Assert.Throws<FormatException>(() => Click(form, "btnSetBuzzer"));
