@@ -52,10 +52,10 @@ namespace EPT_configurator
 					this.tabPageTools.Visible = true;
 					this.tabPageSamNrConfig.Visible = false;
 					this.tabControlConfig.Controls.Remove(this.tabPageSamNrConfig);
-					// LoadReaders runs before LoadSetings, so a missing config file still leaves
+					// LoadReaders runs before LoadSettings, so a missing config file still leaves
 					// the system readers listed before the error is shown.
 					this.LoadReaders();
-					this.LoadSetings();
+					this.LoadSettings();
 				}
 			}
 			catch(Exception ex) 
@@ -488,7 +488,7 @@ namespace EPT_configurator
 		{
 			try
 			{
-				this.SaveSetings();
+				this.SaveSettings();
 				// The application exits only if saving succeeded; on error the message is shown
 				// and the form stays open.
 				Application.Exit();
@@ -508,11 +508,11 @@ namespace EPT_configurator
 		private Button buttonSamNrConfigSave;
 		private Button buttonSamNrConfigReload;
 
-		private void LoadSetings()
+		private void LoadSettings()
 		{
 			string fileFolder=Path.GetDirectoryName(Application.ExecutablePath);
 			// The config file is looked for in PTconf beside the executable, then in PTconf one
-			// folder up. m_configPath keeps the path that was found, and SaveSetings reuses it.
+			// folder up. m_configPath keeps the path that was found, and SaveSettings reuses it.
 			this.m_configPath=fileFolder+"\\"+"\\PTconf\\PTReaders.xml";
 			if (System.IO.File.Exists(m_configPath)==false)
 			{
@@ -527,7 +527,7 @@ namespace EPT_configurator
 			XmlDocument doc=new XmlDocument();
 			doc.Load(m_configPath);
 
-			// Load CL readders
+			// Load CL readers
 			XmlNodeList nodeListCL=doc.SelectNodes("/PTerminal/PTReaders/CLReader");
 
 			
@@ -540,7 +540,7 @@ namespace EPT_configurator
 				this.listBoxCL.Items.Add(nameCL);
 			}
 
-			// Load Contact readders
+			// Load Contact readers
 			XmlNodeList nodeListContact=doc.SelectNodes("/PTerminal/PTReaders/ContactReaders/ContactReader");
 
 			
@@ -562,7 +562,7 @@ namespace EPT_configurator
 		/// it was. Written order follows list box order, and duplicates in the list boxes are
 		/// written as duplicates.
 		/// </summary>
-		private void SaveSetings()
+		private void SaveSettings()
 		{
 			if (System.IO.File.Exists(m_configPath)==false)
 			{

@@ -21,7 +21,7 @@ namespace EPT_configurator.Tests
 		private const string CardReader = "Virtual PCD 00 00";
 		private const string EmptyReader = "Virtual PCD 00 01";
 
-		// LoadSetings looks in PTconf beside Application.ExecutablePath, here the test host.
+		// LoadSettings looks in PTconf beside Application.ExecutablePath, here the test host.
 		private readonly string configPath = Path.Combine(
 			Path.GetDirectoryName(Application.ExecutablePath), "PTconf", "PTReaders.xml");
 
