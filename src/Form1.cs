@@ -626,7 +626,6 @@ namespace EPT_configurator
 		/// </summary>
 		private void LoadReaders()
 		{
-			bool active=true;
 			string namesList=this.ListReadersNames();
 			
 			string[] names=namesList.Split('|' );
@@ -644,7 +643,7 @@ namespace EPT_configurator
 				item=new ListViewItem();
 
 				
-				if( this.GetReaderState(name)==active)
+				if( this.GetReaderState(name))
 				{
 					item.ForeColor=Color.Green;
 				}
@@ -667,7 +666,6 @@ namespace EPT_configurator
 		/// </summary>
 		private void ReadSamSnrAndAppletNames()
 		{
-			bool active=true;
 			string namesList=this.ListReadersNames();
 			
 			string[] names=namesList.Split('|' );
@@ -702,7 +700,7 @@ namespace EPT_configurator
 				ss[3] = "SmartCardService";
 				ListViewItem  item =new ListViewItem(ss) ;
 
-				if( state==active)
+				if( state)
 				{
 					item.ForeColor=Color.Green;
 				}
@@ -864,9 +862,7 @@ namespace EPT_configurator
 			}
 
 
-			string ver;
-			ver =this.GetVersionFW(this.listView1.SelectedItems[0].Text);
-			this.textBoxVersionFW.Text=ver;
+			this.textBoxVersionFW.Text=this.GetVersionFW(this.listView1.SelectedItems[0].Text);
 			
 		}
 
