@@ -690,15 +690,15 @@ namespace EPT_configurator
 				bool state=this.GetReaderState(name);
 
 				uint snr=ReadSamSnr(name);
-				string AppletName=ReadAppletName(name);
-				string[] ss=new string [4];
+				string appletName=ReadAppletName(name);
+				string[] columns=new string [4];
 				// The serial is shown in decimal, for example 305419896 rather than 12345678 in
 				// hex.
-				ss[0]=Convert.ToString(snr);
-				ss[1]=AppletName;
-				ss[2]=name;
-				ss[3] = "SmartCardService";
-				ListViewItem  item =new ListViewItem(ss) ;
+				columns[0]=Convert.ToString(snr);
+				columns[1]=appletName;
+				columns[2]=name;
+				columns[3] = "SmartCardService";
+				ListViewItem  item =new ListViewItem(columns) ;
 
 				if( state)
 				{
@@ -820,9 +820,9 @@ namespace EPT_configurator
 			// FormatException, which this handler does not catch.
 			int gt=Convert.ToInt32(this.textBoxGuardTime.Text,16);
 			
-			int sr=this.SetGuardTime(this.listView1.SelectedItems[0].Text, gt);
+			int result=this.SetGuardTime(this.listView1.SelectedItems[0].Text, gt);
 			// Any nonzero result from SetGuardTime counts as failure.
-			if (sr!=0) 
+			if (result!=0) 
 			{
 				MessageBox.Show("Error: Guard time set!");
 			}
@@ -903,8 +903,8 @@ namespace EPT_configurator
 			// Same hex rule as the guard time: "0A" gives 10, and invalid text throws.
 			int buzzer=Convert.ToInt32(this.textBoxBuzzer.Text,16);
 			
-			int sr=this.SetBuzzer(this.listView1.SelectedItems[0].Text, buzzer);
-			if (sr!=0) 
+			int result=this.SetBuzzer(this.listView1.SelectedItems[0].Text, buzzer);
+			if (result!=0) 
 			{
 				MessageBox.Show("Error: Buzzer status set!");
 			}
