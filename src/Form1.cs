@@ -816,8 +816,8 @@ namespace EPT_configurator
 			}
 
 
-			// The text is read as hex, for example "1A" gives 26. Empty or non-hex text throws
-			// FormatException, which this handler does not catch.
+			// The text is read as hex, for example "1A" gives 26. Empty text throws
+			// ArgumentOutOfRangeException and non-hex text FormatException; this handler catches neither.
 			int gt=Convert.ToInt32(this.textBoxGuardTime.Text,16);
 			
 			int result=this.SetGuardTime(this.listView1.SelectedItems[0].Text, gt);
