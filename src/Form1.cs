@@ -917,7 +917,6 @@ namespace EPT_configurator
 
         #region IDisposable Members
 
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected override void Dispose(bool disposing)
         {
             if (disposing)
